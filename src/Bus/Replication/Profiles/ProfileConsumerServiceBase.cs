@@ -54,7 +54,7 @@ public class ProfileConsumerServiceBase<TProfile> : IProfileConsumerService
     /// <summary>
     /// Adds or updates multiple profiles including changes to the database.
     /// </summary>
-    public virtual async Task<(IEnumerable<IProfile> Added, IEnumerable<IProfile> Updated)> AddOrUpdateRangeAsync<
+    public virtual async Task<(IEnumerable<IProfile>, IEnumerable<IProfile>)> AddOrUpdateRangeAsync<
         TMessage, TData>(TMessage message, CancellationToken cancellationToken)
         where TMessage : IDataMessage<TData>
         where TData : IProfile

@@ -46,7 +46,7 @@ public class RoleConsumerServiceBase<TRole> :
 		return entity;
 	}
 
-	public virtual async Task<(IEnumerable<IRole> created, IEnumerable<IRole> updated)>
+	public virtual async Task<(IEnumerable<IRole>, IEnumerable<IRole>)>
 		AddOrUpdateRangeAsync<TMessage, TData>(TMessage message, CancellationToken cancellationToken)
 		where TMessage : IDataMessage<TData>
 		where TData : IRole
