@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Builds and runs the tests against a local PostgreSQL on 127.0.0.1, which it installs (Debian's
+# postgresql) and starts where it is missing or stopped. Run as root.
+set -euo pipefail
+cd "$(dirname "$0")"
+if [ ! -x /usr/bin/pg_ctlcluster ] || [ -z "$(ls /usr/lib/postgresql 2>/dev/null)" ]; then
+  apt-get update && apt-get install -y postgresql
+fi
+version=$(ls /usr/lib/postgresql | sort -n | tail -1)
+pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
+pg_isready -q -h 127.0.0.1 || pg_ctlcluster "$version" main start
+(cd / && runuser -u postgres -- psql -qc "ALTER USER postgres PASSWORD 'postgres'")
+export ROLE_CORE_DB="${ROLE_CORE_DB:-Host=127.0.0.1;Username=postgres;Password=postgres;Database=role_core}"
+dotnet test tests
