@@ -3,10 +3,10 @@
 # postgresql) and starts where it is missing or stopped. Run as root.
 set -euo pipefail
 cd "$(dirname "$0")"
-if [ ! -x /usr/bin/pg_ctlcluster ] || [ -z "$(ls /usr/lib/postgresql 2>/dev/null)" ]; then
-  apt-get update && apt-get install -y postgresql
+if ! ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1; then
+  apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
-version=$(ls /usr/lib/postgresql | sort -n | tail -1)
+version=$(ls /usr/lib/postgresql/*/bin/postgres | sort -V | tail -1 | cut -d/ -f5)
 pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
 pg_isready -q -h 127.0.0.1 || pg_ctlcluster "$version" main start
 (cd / && runuser -u postgres -- psql -qc "ALTER USER postgres PASSWORD 'postgres'")
