@@ -11,17 +11,17 @@ namespace dalrimex.Role.Core.Bus.Replication.Profiles;
 /// Keeps local profile rows in step with replicated messages; every public method saves before it
 /// returns.
 /// </summary>
-public class ProfileConsumerServiceBase<TProfile, IDbContext> :
+public class ProfileConsumerServiceBase<TProfile, TDbContext> :
     IProfileConsumerService
 
     where TProfile : class, IProfile
-    where IDbContext : DbContext
+    where TDbContext : DbContext
 {
 
-    protected readonly IDbContext DbContext;
+    protected readonly TDbContext DbContext;
     protected readonly IMapper Mapper;
 
-    public ProfileConsumerServiceBase(IDbContext dbContext, IMapper mapper)
+    public ProfileConsumerServiceBase(TDbContext dbContext, IMapper mapper)
     {
         DbContext = dbContext;
         Mapper = mapper;
