@@ -128,12 +128,10 @@ public class ProfileConsumerServiceBase<TProfile, TDbContext> :
 
     public virtual async Task<bool> RemoveRangeAsync(IEnumerable<Guid> ids, CancellationToken cancellationToken)
     {
-        var dbContext = DbContext;
-
         // Ids with no stored row are skipped; an empty result still leads to a save with no
         // changes.
         var entities = await DbContext.Set<TProfile>().WithSpecification(new ProfileByIdSpec(ids)).ToListAsync(cancellationToken);
-        dbContext.RemoveRange(entities);
+        DbContext.RemoveRange(entities);
         
         await DbContext.SaveChangesAsync(cancellationToken);
 

@@ -113,12 +113,10 @@ public class ProfileConsumerServiceBase<TProfile> : IProfileConsumerService
     public virtual async Task<bool> RemoveRangeAsync(IEnumerable<Guid> ids,
         CancellationToken cancellationToken)
     {
-        var dbContext = DbContext;
-
         var entitiesToRemove = await DbContext.Set<TProfile>().WithSpecification(new ProfileByIdSpec(ids))
             .ToListAsync(cancellationToken);
 
-        dbContext.RemoveRange(entitiesToRemove);
+        DbContext.RemoveRange(entitiesToRemove);
 
         // An empty id list removes nothing, and the save still runs.
         await DbContext.SaveChangesAsync(cancellationToken);

@@ -22,17 +22,15 @@ public class RoleConsumerServiceBase<TRole> :
 
 	public virtual async Task<IRole> AddOrUpdateAsync<TMessage>(TMessage message, CancellationToken cancellationToken) where TMessage : IRole
 	{
-		// A match is tracked by the context, so mapping onto it at line 43 is enough for
+		// A match is tracked by the context, so mapping onto it below is enough for
 		// SaveChanges to update it.
-		var roleToUpdate = await DbContext.Set<TRole>()
+		var entity = await DbContext.Set<TRole>()
 			.WithSpecification(new RoleByIdSpec(message.Id))
 			.FirstOrDefaultAsync(cancellationToken);
 
-		var entity = roleToUpdate as IRole;
-
 		if (entity == null)
 		{
-			entity = Mapper.Map<TRole>(message) as IRole;
+			entity = Mapper.Map<TRole>(message);
 
 			await DbContext.AddAsync(entity, cancellationToken);
 		}
@@ -100,14 +98,12 @@ public class RoleConsumerServiceBase<TRole> :
 
 	public virtual async Task<bool> RemoveRangeAsync(IEnumerable<IRoleDeleted> rolesDeleted, CancellationToken cancellationToken)
 	{
-		var dbContext = DbContext;
-
-		var entitiesToDelete = await dbContext.Set<TRole>()
+		var entitiesToDelete = await DbContext.Set<TRole>()
 			.WithSpecification(new RoleByIdSpec(rolesDeleted.Select(x => x.Id)))
 			.ToListAsync(cancellationToken);
 
 		// An empty list removes nothing, and the save then writes no rows.
-		dbContext.RemoveRange(entitiesToDelete);
+		DbContext.RemoveRange(entitiesToDelete);
 
 		await DbContext.SaveChangesAsync(cancellationToken);
 
