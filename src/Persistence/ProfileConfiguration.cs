@@ -1,6 +1,7 @@
 using dalrimex.Role.Core.Domain.Profiles;
 using dalrimex.Role.Core.Domain.Profiles.Specifications;
 using dalrimex.Core.Extensions.Persistence;
+using dalrimex.Role.Core.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
@@ -48,7 +49,7 @@ public abstract class ProfileConfiguration<TProfile> : IEntityTypeConfiguration<
 
     internal struct Table
     {
-        public const string Schema = "role";
+        public const string Schema = Constants.Postgres.Schema;
         public const string Name = "Profile";
     }
 

@@ -1,6 +1,7 @@
 using dalrimex.Role.Core.Domain.Roles;
 using dalrimex.Role.Core.Domain.Roles.Specifications;
 using dalrimex.Core.Extensions.Persistence;
+using dalrimex.Role.Core.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
@@ -70,7 +71,7 @@ public abstract class RoleConfiguration<TRole> : IEntityTypeConfiguration<TRole>
 
     internal struct Table
     {
-        public const string Schema = "role";
+        public const string Schema = Constants.Postgres.Schema;
         public const string Name = "Role";
     }
 
