@@ -35,10 +35,8 @@ public abstract class ProfileConfiguration<TProfile> : IEntityTypeConfiguration<
             .HasDefaultValueSql("uuid_generate_v4()")
             .IsRequired();
 
-        // EventId is stored in a column named through Columns.OperationId, whose value is
-        // "EventId".
         builder.Property(t => t.EventId)
-            .HasColumnName(Columns.OperationId)
+            .HasColumnName(Columns.EventId)
             .IsRequired();
 
         builder.Property(t => t.Name)
@@ -56,7 +54,7 @@ public abstract class ProfileConfiguration<TProfile> : IEntityTypeConfiguration<
     internal struct Columns
     {
         public const string Id = "Id";
-        public const string OperationId = "EventId";
+        public const string EventId = "EventId";
         public const string Name = "Name";
     }
 }
