@@ -31,8 +31,8 @@ public sealed class Database : IAsyncLifetime
     public Task DisposeAsync() => Services.DisposeAsync().AsTask();
 }
 
-/// <summary>One test a job, then the error paths; each test has its own CorrelationId.</summary>
-public class JobTests(Database database) : IClassFixture<Database>
+/// <summary>One test for each thing the library does, then the error paths; each test has its own CorrelationId.</summary>
+public class RoleCoreTests(Database database) : IClassFixture<Database>
 {
     private readonly Guid _correlationId = Guid.NewGuid();
     private readonly Guid _operationId = Guid.NewGuid();
